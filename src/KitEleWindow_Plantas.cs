@@ -11,6 +11,98 @@ namespace DalreTor.Views
     {
         private const long CategoriaSistemaComandoId = -2008101L;
         private const long CategoriaCircuitosId = -2008037L;
+        private const double MargemPlantaFt = 1.0;
+        private const int EscalaPlanta = 50;
+
+        // Gera 1 planta por código de peça (ou subpeça) do kit, no lugar das plantas anteriores.
+        private void GerarPlantaGeral(bool porSub)
+        {
+            string nomeParam = porSub ? "KIT ELE SUBPECA" : "KIT ELE PECA";
+
+            // Peças do kit: elementos (não tipos) com o código preenchido.
+            List<Element> pecas = new List<Element>();
+            List<string> codigos = new List<string>();
+            ElementId paramId = ElementId.InvalidElementId;
+            try
+            {
+                foreach (Element el in new FilteredElementCollector(_doc).WhereElementIsNotElementType())
+                {
+                    Parameter p = el.LookupParameter(nomeParam);
+                    string codigo = p?.AsString();
+                    if (string.IsNullOrEmpty(codigo)) continue;
+                    if (pecas.Count == 0) paramId = p.Id;
+                    pecas.Add(el);
+                    codigos.Add(codigo);
+                }
+            }
+            catch { }
+            if (pecas.Count == 0)
+            {
+                TaskDialog.Show("KIT ELE", "Nenhum elemento com o parâmetro \"" + nomeParam + "\" preenchido.");
+                return;
+            }
+
+            List<ElementId> cats = pecas.Where(el => el.Category != null)
+                .Select(el => el.Category.Id).Distinct().ToList();
+
+            // One box around the boxes of all pieces; null when none has one.
+            List<BoundingBoxXYZ> caixas = new List<BoundingBoxXYZ>();
+            foreach (Element el in pecas)
+            {
+                try
+                {
+                    BoundingBoxXYZ b = el.get_BoundingBox(null);
+                    if (b != null) caixas.Add(b);
+                }
+                catch { }
+            }
+            BoundingBoxXYZ bbox = null;
+            if (caixas.Count > 0)
+            {
+                bbox = new BoundingBoxXYZ();
+                bbox.Min = new XYZ(caixas.Min(b => b.Min.X), caixas.Min(b => b.Min.Y), caixas.Min(b => b.Min.Z));
+                bbox.Max = new XYZ(caixas.Max(b => b.Max.X), caixas.Max(b => b.Max.Y), caixas.Max(b => b.Max.Z));
+            }
+
+            ElementId nivelId = NivelParaPlanta(bbox);
+            ElementId vftId = ElementId.InvalidElementId;
+            try
+            {
+                ViewFamilyType vft = new FilteredElementCollector(_doc).OfClass(typeof(ViewFamilyType))
+                    .Cast<ViewFamilyType>().FirstOrDefault(t => t.ViewFamily == ViewFamily.FloorPlan);
+                if (vft != null) vftId = vft.Id;
+            }
+            catch { }
+
+            int criadas = 0, semFiltro = 0, falhas = 0;
+            try
+            {
+                using (Transaction t = new Transaction(_doc, "KIT ELE - Planta geral"))
+                {
+                    t.Start();
+                    // The old plans go first, so a new run replaces them instead of adding " (2)" copies.
+                    ApagarPlantasKit();
+                    foreach (string codigo in codigos.Distinct().OrderBy(c => c))
+                    {
+                        int filtros = GerarUmaPlanta(NomeRevitSeguro("KIT ELE - PLANTA-" + codigo), vftId, nivelId,
+                            bbox, MargemPlantaFt, EscalaPlanta, cats, paramId, codigo, new Color(255, 0, 0), porSub);
+                        if (filtros < 0) { falhas++; continue; }
+                        criadas++;
+                        if (filtros == 0) semFiltro++;
+                    }
+                    t.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                TaskDialog.Show("KIT ELE", "Erro: " + ex.Message);
+                return;
+            }
+
+            TaskDialog.Show("KIT ELE", "Plantas criadas: " + criadas
+                + "\nSem filtro: " + semFiltro
+                + "\nNão criadas: " + falhas);
+        }
 
         // Gera 1 planta com filtros da peça atual e das demais peças.
         private int GerarUmaPlanta(string nome, ElementId vftId, ElementId nivelId,
@@ -104,6 +196,28 @@ namespace DalreTor.Views
             // it already had.
             try { return plan.GetFilters().Count; } catch { return 0; }
             }
+
+        private string PrefixoFiltro(bool porSub)
+        {
+            return porSub ? "KIT ELE SUB " : "KIT ELE PECA ";
+        }
+
+        // Filtro com regra EQUALS -> peça atual.
+        private ParameterFilterElement AcharOuCriarFiltro(string nome, List<ElementId> cats, ElementId paramId, string valor, out string erro)
+        {
+            erro = null;
+            try
+            {
+                ParameterFilterElement ex = new FilteredElementCollector(_doc)
+                    .OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>()
+                    .FirstOrDefault(f => f.Name.Equals(nome, StringComparison.OrdinalIgnoreCase));
+                if (ex != null) return ex;
+                FilterRule rule = ParameterFilterRuleFactory.CreateEqualsRule(paramId, valor);
+                return ParameterFilterElement.Create(_doc, nome, cats,
+                    new ElementParameterFilter(rule));
+            }
+            catch (Exception ex) { erro = ex.Message; return null; }
+        }
 
         // Filtro com regra NOT EQUALS -> outras peças (NUNCA o código do atual).
         private ParameterFilterElement AcharOuCriarFiltroDif(string nome, List<ElementId> cats, ElementId paramId, string valor, out string erro)

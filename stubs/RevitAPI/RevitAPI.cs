@@ -43,7 +43,7 @@ namespace Autodesk.Revit.DB
     // Only a shift: the stand-in never rotates a view.
     public class Transform
     {
-        internal XYZ Origin = new XYZ(0, 0, 0);
+        internal XYZ Origin = new(0, 0, 0);
         public Transform Inverse => new Transform { Origin = new XYZ(-Origin.X, -Origin.Y, -Origin.Z) };
         public XYZ OfPoint(XYZ p) => new XYZ(p.X + Origin.X, p.Y + Origin.Y, p.Z + Origin.Z);
     }
@@ -57,10 +57,8 @@ namespace Autodesk.Revit.DB
 
     public class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
+        internal readonly byte[] Rgb;
+        public Color(byte red, byte green, byte blue) { Rgb = new[] { red, green, blue }; }
     }
 
     public enum BuiltInParameter { VIEW_DESCRIPTION, VIEWER_VOLUME_OF_INTEREST_CROP }
@@ -84,7 +82,7 @@ namespace Autodesk.Revit.DB
     public class Element
     {
         // Parameters by name; a built-in parameter goes under its enum name.
-        internal readonly Dictionary<string, Parameter> Parametros = new Dictionary<string, Parameter>();
+        internal readonly Dictionary<string, Parameter> Parametros = new();
         internal BoundingBoxXYZ Caixa { get; set; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public string Name { get; set; } = "";
@@ -109,7 +107,7 @@ namespace Autodesk.Revit.DB
 
     public class FillPatternElement : Element
     {
-        internal FillPattern Padrao = new FillPattern();
+        internal FillPattern Padrao = new();
         public FillPattern GetFillPattern() => Padrao;
     }
 
@@ -127,7 +125,7 @@ namespace Autodesk.Revit.DB
 
     public class PlanViewRange
     {
-        internal readonly Dictionary<PlanViewPlane, double> Offsets = new Dictionary<PlanViewPlane, double>();
+        internal readonly Dictionary<PlanViewPlane, double> Offsets = new();
         public void SetOffset(PlanViewPlane plane, double offset) { Offsets[plane] = offset; }
     }
 
@@ -155,11 +153,11 @@ namespace Autodesk.Revit.DB
 
     public class View : Element
     {
-        private readonly List<ElementId> _filtros = new List<ElementId>();
-        internal readonly Dictionary<ElementId, OverrideGraphicSettings> Overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
-        internal readonly HashSet<ElementId> CategoriasOcultas = new HashSet<ElementId>();
-        internal readonly HashSet<ElementId> Ocultos = new HashSet<ElementId>();
-        private readonly ViewCropRegionShapeManager _recorte = new ViewCropRegionShapeManager();
+        private readonly List<ElementId> _filtros = new();
+        internal readonly Dictionary<ElementId, OverrideGraphicSettings> Overrides = new();
+        internal readonly HashSet<ElementId> CategoriasOcultas = new();
+        internal readonly HashSet<ElementId> Ocultos = new();
+        private readonly ViewCropRegionShapeManager _recorte = new();
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public ViewDetailLevel DetailLevel { get; set; }
         public int Scale { get; set; } = 100;
@@ -178,10 +176,8 @@ namespace Autodesk.Revit.DB
 
     public class ViewPlan : View
     {
-        private PlanViewRange _faixa = new PlanViewRange();
-        internal ElementId NivelId;
-        public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
-            => document.Adicionar(new ViewPlan { NivelId = levelId });
+        private PlanViewRange _faixa = new();
+        public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId) => document.Adicionar(new ViewPlan());
         public PlanViewRange GetViewRange() => _faixa;
         public void SetViewRange(PlanViewRange newViewRange) { _faixa = newViewRange; }
     }
@@ -209,17 +205,16 @@ namespace Autodesk.Revit.DB
 
     public class ParameterFilterElement : Element
     {
-        internal List<ElementId> Categorias;
         internal ElementFilter Filtro;
         public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
-            => document.Adicionar(new ParameterFilterElement { Name = name, Categorias = categories.ToList(), Filtro = elementFilter });
+            => document.Adicionar(new ParameterFilterElement { Name = name, Filtro = elementFilter });
     }
 
     public class ElementSet { }
 
     public class Document
     {
-        internal readonly List<Element> Elementos = new List<Element>();
+        internal readonly List<Element> Elementos = new();
         private long _ultimoId;
         public View ActiveView { get; set; }
 

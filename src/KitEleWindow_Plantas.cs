@@ -14,6 +14,9 @@ namespace DalreTor.Views
         private const double MargemPlantaFt = 1.0;
         private const int EscalaPlanta = 50;
 
+        // Last error of the filter helpers in a run, shown in the summary.
+        private string _erroFiltro;
+
         // Gera 1 planta por código de peça (ou subpeça) do kit, no lugar das plantas anteriores.
         private void GerarPlantaGeral(bool porSub)
         {
@@ -75,6 +78,7 @@ namespace DalreTor.Views
             catch { }
 
             int criadas = 0, semFiltro = 0, falhas = 0;
+            _erroFiltro = null;
             try
             {
                 using (Transaction t = new Transaction(_doc, "KIT ELE - Planta geral"))
@@ -101,7 +105,8 @@ namespace DalreTor.Views
 
             TaskDialog.Show("KIT ELE", "Plantas criadas: " + criadas
                 + "\nSem filtro: " + semFiltro
-                + "\nNão criadas: " + falhas);
+                + "\nNão criadas: " + falhas
+                + (_erroFiltro != null ? "\nErro do filtro: " + _erroFiltro : ""));
         }
 
         // Gera 1 planta com filtros da peça atual e das demais peças.
@@ -192,8 +197,15 @@ namespace DalreTor.Views
                 catch { }
             }
 
-            // The return value is the number of filters on the plan, which also counts any filters
-            // it already had.
+            // A plan missing either filter returns 0, so it counts as "Sem filtro", and the error is
+            // kept for the summary.
+            if (fVerm == null || fCinza == null)
+            {
+                _erroFiltro = f1 ?? f2;
+                return 0;
+            }
+            // Otherwise the return value is the number of filters on the plan, which also counts
+            // any filters it already had.
             try { return plan.GetFilters().Count; } catch { return 0; }
             }
 
@@ -288,9 +300,10 @@ namespace DalreTor.Views
                 plan.CropBoxActive = true;
                 plan.CropBoxVisible = false;
 
+                // The annotation crop is turned on, or the offsets below do nothing.
                 try
                 {
-                    Parameter pBox = plan.get_Parameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP);
+                    Parameter pBox = plan.get_Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE);
                     pBox?.Set(1);
                 }
                 catch { }

@@ -61,7 +61,7 @@ namespace Autodesk.Revit.DB
         public Color(byte red, byte green, byte blue) { Rgb = new[] { red, green, blue }; }
     }
 
-    public enum BuiltInParameter { VIEW_DESCRIPTION, VIEWER_VOLUME_OF_INTEREST_CROP }
+    public enum BuiltInParameter { VIEW_DESCRIPTION, VIEWER_ANNOTATION_CROP_ACTIVE }
 
     public class Parameter
     {

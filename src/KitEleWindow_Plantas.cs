@@ -220,10 +220,10 @@ namespace DalreTor.Views
             erro = null;
             try
             {
-                ParameterFilterElement ex = new FilteredElementCollector(_doc)
+                ParameterFilterElement existente = new FilteredElementCollector(_doc)
                     .OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>()
                     .FirstOrDefault(f => f.Name.Equals(nome, StringComparison.OrdinalIgnoreCase));
-                if (ex != null) return ex;
+                if (existente != null) return existente;
                 FilterRule rule = ParameterFilterRuleFactory.CreateEqualsRule(paramId, valor);
                 return ParameterFilterElement.Create(_doc, nome, cats,
                     new ElementParameterFilter(rule));
@@ -237,10 +237,10 @@ namespace DalreTor.Views
             erro = null;
             try
             {
-                ParameterFilterElement ex = new FilteredElementCollector(_doc)
+                ParameterFilterElement existente = new FilteredElementCollector(_doc)
                     .OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>()
                     .FirstOrDefault(f => f.Name.Equals(nome, StringComparison.OrdinalIgnoreCase));
-                if (ex != null) return ex;
+                if (existente != null) return existente;
                 // NOT EQUALS on the same parameter and code as the red filter, so the two filters
                 // never match the same element. An element whose parameter has no value may still
                 // fall under this rule.

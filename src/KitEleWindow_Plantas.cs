@@ -146,8 +146,8 @@ namespace DalreTor.Views
 
             // FILTRO 1: peça atual do kit -> cor LINHA + padrão SÓLIDO.
             // Texto não é recolorido (continua na cor padrão da vista).
-            string f1;
-            ParameterFilterElement fVerm = AcharOuCriarFiltro(NomeRevitSeguro(PrefixoFiltro(porSub) + codigo), cats, paramId, codigo, out f1);
+            string erroVerm;
+            ParameterFilterElement fVerm = AcharOuCriarFiltro(NomeRevitSeguro(PrefixoFiltro(porSub) + codigo), cats, paramId, codigo, out erroVerm);
             if (fVerm != null)
             {
                 try
@@ -174,8 +174,8 @@ namespace DalreTor.Views
 
             // FILTRO 2: demais peças do kit -> cinza LINHA + padrão SÓLIDO.
             // Texto não é recolorido.
-            string f2;
-            ParameterFilterElement fCinza = AcharOuCriarFiltroDif(NomeRevitSeguro((porSub ? "KIT ELE DIM-SUB " : "KIT ELE DIM-PECA ") + codigo), cats, paramId, codigo, out f2);
+            string erroCinza;
+            ParameterFilterElement fCinza = AcharOuCriarFiltroDif(NomeRevitSeguro((porSub ? "KIT ELE DIM-SUB " : "KIT ELE DIM-PECA ") + codigo), cats, paramId, codigo, out erroCinza);
             if (fCinza != null)
             {
                 try
@@ -201,7 +201,7 @@ namespace DalreTor.Views
             // kept for the summary.
             if (fVerm == null || fCinza == null)
             {
-                _erroFiltro = f1 ?? f2;
+                _erroFiltro = erroVerm ?? erroCinza;
                 return 0;
             }
             // Otherwise the return value is the number of filters on the plan, which also counts

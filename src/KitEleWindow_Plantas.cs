@@ -303,8 +303,8 @@ namespace DalreTor.Views
                 // The annotation crop is turned on, or the offsets below do nothing.
                 try
                 {
-                    Parameter pBox = plan.get_Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE);
-                    pBox?.Set(1);
+                    Parameter pRecorteAnot = plan.get_Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE);
+                    pRecorteAnot?.Set(1);
                 }
                 catch { }
 
